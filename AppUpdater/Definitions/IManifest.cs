@@ -1,0 +1,7 @@
+namespace ValleNo.AppUpdater.Definitions
+{
+    public interface IManifest
+    {
+        string Version { get; set; }
+    }
+}
