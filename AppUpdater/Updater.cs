@@ -25,13 +25,13 @@ namespace ValleNo.AppUpdater
         public T GetLatestVersion<T>() where T : IManifest
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T));
-            T Read(string xml) => (T)serializer.Deserialize(new StringReader(xml));
-            T installed = File.Exists(manifestPath) ? Read(File.ReadAllText(manifestPath)) : default(T);
+            T Read(byte[] xml) => (T)serializer.Deserialize(new MemoryStream(xml));
+            T installed = File.Exists(manifestPath) ? Read(File.ReadAllBytes(manifestPath)) : default(T);
             WebClient client = new WebClient();
-            string text;
+            byte[] data;
             try
             {
-                text = client.DownloadString(manifestUrl);
+                data = client.DownloadData(manifestUrl);
             }
             catch (WebException)
             {
@@ -39,7 +39,7 @@ namespace ValleNo.AppUpdater
                 return installed;
             }
 
-            T latest = Read(text);
+            T latest = Read(data);
             if (installed != null && new Version(latest.Version) <= new Version(installed.Version))
             {
                 return installed;
@@ -56,7 +56,7 @@ namespace ValleNo.AppUpdater
                 }
             }
 
-            File.WriteAllText(manifestPath, text);
+            File.WriteAllBytes(manifestPath, data);
             return latest;
         }
     }
