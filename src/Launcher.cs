@@ -40,9 +40,14 @@ namespace ValleNo.AppLauncher.WPF
 
             // Blocks until the executable's entry point returns, so the unload below follows
             // application exit.
-            launch.ExecuteAssembly(ResolveRuntimeFile(runtimePath, manifest.WPFLauncherExe));
-
-            AppDomain.Unload(launch);
+            try
+            {
+                launch.ExecuteAssembly(ResolveRuntimeFile(runtimePath, manifest.WPFLauncherExe));
+            }
+            finally
+            {
+                AppDomain.Unload(launch);
+            }
         }
 
         private static string ResolveRuntimeFile(string runtimePath, string fileName)
